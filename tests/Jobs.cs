@@ -46,6 +46,8 @@ public class Jobs : IDisposable
 		return c;
 	}
 
+	(Client, Client) Pair(string room) => (Host(room), Join(room));
+
 	Client Level()
 	{
 		var c = Host("Solo");
@@ -97,8 +99,7 @@ public class Jobs : IDisposable
 	[Fact]
 	public void JoiningByNameFillsTheSlotsOnBothClientsAndAnUnknownNameFails()
 	{
-		var a = Host("R4");
-		var b = Join("R4");
+		var (a, b) = Pair("R4");
 		b.Show("Slot0Text", "text='Ann '");
 		b.Show("Slot1Text", "text='Bob '");
 		a.Show("Slot1Text", "text='Bob '");
@@ -128,8 +129,7 @@ public class Jobs : IDisposable
 	[Fact]
 	public void LeavingDestroysTheScoreKeeperOnEveryClient()
 	{
-		var a = Host("R6");
-		var b = Join("R6");
+		var (a, b) = Pair("R6");
 		b.Show("ScoreKeeper", "view=1001 mine=False");
 		a.Do("click LobbyManager.LeaveRoom");
 		a.Log("Left Game");
@@ -140,8 +140,7 @@ public class Jobs : IDisposable
 	[Fact]
 	public void StartGameOnTheMasterLoadsTheLevelEverywhereAndKeepsTheScoreKeeper()
 	{
-		var a = Host("R7");
-		var b = Join("R7");
+		var (a, b) = Pair("R7");
 		a.Do("click LobbyManager.StartGame");
 		foreach (var c in new[] { a, b })
 		{
@@ -154,8 +153,7 @@ public class Jobs : IDisposable
 	[Fact]
 	public void StartGameOnANonMasterDoesNothing()
 	{
-		Host("R7b");
-		var b = Join("R7b");
+		var (_, b) = Pair("R7b");
 		b.Do("click LobbyManager.StartGame");
 		b.Show("RespawnManager", "^no RespawnManager");
 		b.Show("LobbyManager", "^LobbyManager ");
@@ -164,8 +162,7 @@ public class Jobs : IDisposable
 	[Fact]
 	public void EveryClientGetsEachPlayersCube()
 	{
-		var a = Host("R8");
-		var b = Join("R8");
+		var (a, b) = Pair("R8");
 		a.Do("click LobbyManager.StartGame");
 		var p = a.Show("#1002", "pos", v => true);
 		Assert.InRange(p[0], -10, 9);
@@ -178,8 +175,7 @@ public class Jobs : IDisposable
 	[Fact]
 	public void TheOtherClientMirrorsMovesAndJumpsAndABumpPausesTheLerp()
 	{
-		var a = Host("R9");
-		var b = Join("R9");
+		var (a, b) = Pair("R9");
 		a.Do("click LobbyManager.StartGame");
 		var p = b.Show("#1002", "pos", v => v[1] == 10);
 		a.Do("axis Horizontal 1");
@@ -263,7 +259,8 @@ public class Client
 			if (command != null) Do(command);
 			lock (lines) if (lines.Skip(from).Where(ok).Skip(count - 1).FirstOrDefault() is { } l) return l;
 		}
-		lock (lines) throw new Xunit.Sdk.XunitException($"nothing matched after '{command}':\n" + string.Join("\n", lines.TakeLast(5)));
+		lock (lines) Assert.Fail($"nothing matched after '{command}':\n" + string.Join("\n", lines.TakeLast(5)));
+		return null;
 	}
 
 	public void Log(string text, int count = 1) => Until(l => l.Contains(text), null, count);
