@@ -30,21 +30,17 @@ public class Jobs : IDisposable
 		return c;
 	}
 
-	Client Host(string room, string name = "Ann")
+	Client Enter(string name, string input, string method, string room)
 	{
 		var c = Start("Host");
-		c.Do($"type UserName {name}", "click UserNameManager.SaveUserName", $"type GameNameInputText {room}", "click LobbyManager.CreateGame");
+		c.Do($"type UserName {name}", "click UserNameManager.SaveUserName", $"type {input} {room}", "click LobbyManager." + method);
 		c.Show("GameNameText", $"text='{room}'");
 		return c;
 	}
 
-	Client Join(string room, string name = "Bob")
-	{
-		var c = Start("Host");
-		c.Do($"type UserName {name}", "click UserNameManager.SaveUserName", $"type InputText {room}", "click LobbyManager.JoinRoom");
-		c.Show("GameNameText", $"text='{room}'");
-		return c;
-	}
+	Client Host(string room) => Enter("Ann", "GameNameInputText", "CreateGame", room);
+
+	Client Join(string room) => Enter("Bob", "InputText", "JoinRoom", room);
 
 	(Client, Client) Pair(string room) => (Host(room), Join(room));
 
