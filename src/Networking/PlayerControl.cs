@@ -30,7 +30,7 @@ public class PlayerControl : NetworkBehaviour {
         pointer.rotation = Quaternion.LookRotation(Vector3.forward, GameObject.Find("Cursor").transform.position - pointer.position);
         pointer.Translate(Vector2.up);
 
-        CmdMovement();
+        CmdMovement(Input.GetAxis("Horizontal"), Input.GetButtonDown("Fire1"), Input.GetButtonDown("Jump"), pointer.position - transform.position);
     }
 
     void OnCollisionEnter2D(Collision2D col) {
@@ -72,21 +72,21 @@ public class PlayerControl : NetworkBehaviour {
 	}
 
     [Command]
-    void CmdMovement()
+    void CmdMovement(float horizontal, bool fire, bool jump, Vector2 direction)
     {
         if (Mathf.Abs(rigid.angularVelocity) < 500)
         {
-            rigid.AddTorque(Input.GetAxis("Horizontal") * torqueForce * -1, ForceMode2D.Force);
+            rigid.AddTorque(horizontal * torqueForce * -1, ForceMode2D.Force);
         }
 
-        rigid.AddForce(Input.GetAxis("Horizontal") * new Vector2(moveForce, 0), ForceMode2D.Force);
+        rigid.AddForce(horizontal * new Vector2(moveForce, 0), ForceMode2D.Force);
 
-        if (Input.GetButtonDown("Fire1") && canDash && dashCoolDownFinished)
+        if (fire && canDash && dashCoolDownFinished)
         {
-            Dash(dashForce, pointer.transform.position - transform.position);
+            Dash(dashForce, direction);
         }
 
-        if (!hasJumped && Input.GetButtonDown("Jump"))
+        if (!hasJumped && jump)
         {
             if (inAir)
             {
