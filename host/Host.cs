@@ -1,4 +1,4 @@
-// The start: plays the Unity player's part. Builds the scenes and prefabs, runs frames in real time and reads typed commands.
+// Entry point: plays the Unity player's part. Builds the scenes and prefabs, runs frames in real time and reads typed commands.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

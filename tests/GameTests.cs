@@ -4,12 +4,12 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Xunit;
 
-public class Jobs : IDisposable
+public class GameTests : IDisposable
 {
 	readonly List<Process> started = [];
 	readonly string server;
 
-	public Jobs()
+	public GameTests()
 	{
 		var l = new TcpListener(IPAddress.Loopback, 0);
 		l.Start();
